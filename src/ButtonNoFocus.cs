@@ -167,10 +167,8 @@ namespace TimeCalc
         {
             Rectangle rect = RectangleToScreen(new Rectangle(new Point(0, 0), Size));
 
-            // Uses <= on the right and bottom edges, so the pixel just past the button still
-            // counts as a hit.
             if (Cursor.Position.X >= rect.X && Cursor.Position.Y >= rect.Y
-                && Cursor.Position.X <= rect.X + rect.Width && Cursor.Position.Y <= rect.Y + rect.Height)
+                && Cursor.Position.X < rect.X + rect.Width && Cursor.Position.Y < rect.Y + rect.Height)
             {
                 return true;
             }
