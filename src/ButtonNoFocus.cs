@@ -221,7 +221,9 @@ namespace TimeCalc
             Rectangle rect = new Rectangle(0, 0, Width, Height);
             // Fills with the form's colour first so the rounded corners of the themed button blend
             // into the form.
-            g.FillRectangle(new SolidBrush(m_form.BackColor), rect);
+            SolidBrush backBrush = new SolidBrush(m_form.BackColor);
+            g.FillRectangle(backBrush, rect);
+            backBrush.Dispose();
             ButtonRenderer.DrawButton(g, rect, buttonState);
 
             g.DrawString(Text, Font, brush, (Width - size.Width) / 2, (Height - size.Height) / 2);
