@@ -32,14 +32,14 @@ namespace TimeCalc
         [DllImport("UxTheme.dll")]
         internal static extern int IsThemeActive();
 
-        private bool m_bVisualSytleEnabled;
+        private bool m_bVisualStyleEnabled;
 
         private bool m_bMouseOver;
 
         public ButtonNoFocus()
             : base()
         {
-            m_bVisualSytleEnabled = VisualStylesEnabled();
+            m_bVisualStyleEnabled = VisualStylesEnabled();
 
             SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint |
                     ControlStyles.DoubleBuffer,true);
@@ -115,7 +115,7 @@ namespace TimeCalc
 
         protected override void OnPaint(PaintEventArgs e)
         {
-            if (m_bVisualSytleEnabled)
+            if (m_bVisualStyleEnabled)
             {
                 DrawButtonXP(e.Graphics);
             }
@@ -127,7 +127,7 @@ namespace TimeCalc
 
         protected override void OnStyleChanged(EventArgs e)
         {
-            m_bVisualSytleEnabled = VisualStylesEnabled();
+            m_bVisualStyleEnabled = VisualStylesEnabled();
             base.OnStyleChanged(e);
         }
 
